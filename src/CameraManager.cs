@@ -60,7 +60,7 @@ public class CameraManager : MonoBehaviour
 
         // During placement the camera starts 16 units back along its world forward, then 4 forward
         // along its own axis, giving the start point for the fly-in.
-        if (gameState == Game.State.Placement)
+        if (gameState == Game.State.PLACEMENT)
         {
             mainCam.transform.Translate(-mainCam.transform.forward * 16f, Space.World);
             mainCam.transform.Translate(mainCam.transform.forward * 4f, Space.Self);
@@ -89,7 +89,7 @@ public class CameraManager : MonoBehaviour
     {
         Debug.Log("oncomplete");
         // Only games against the AI get the greeting and intro dialogue after the fly-in.
-        if(SceneManager.instance.game.settings.type == Game.Settings.Type.VSAI)
+        if(SceneManager.instance.game.settings.type == Game.Type.AI)
             AILogic.TriggerDialogue(new List<Lexicon.CharacterTextType> { Lexicon.CharacterTextType.Hello, Lexicon.CharacterTextType.Intro}, true);
     }
 

@@ -28,7 +28,7 @@ public class GameUIFinishedScenarioPanel : MonoBehaviour {
 
         // The opponent's closing chat line uses the defeat text for every outcome that is not a
         // player victory, draws included.
-        GameUIManager.instance.player2Panel.chatBox.Display(new List<string>() { (game.IsPlayerVictory() ? Lexicon.GetCharacterText(Lexicon.CharacterTextType.GAME_OVER_VICTORY, scenario.gameSettings.ai.character) : Lexicon.GetCharacterText(Lexicon.CharacterTextType.GAME_OVER_DEFEAT, scenario.gameSettings.ai.character)) });
+        GameUIManager.instance.player2Panel.chatBox.Display(new List<string>() { (game.IsPlayerVictory() ? Lexicon.GetCharacterText(Lexicon.CharacterTextType.Victory, scenario.gameSettings.ai.character) : Lexicon.GetCharacterText(Lexicon.CharacterTextType.Defeat, scenario.gameSettings.ai.character)) });
 
         if(game.finishState == Game.FinishState.TIMED_OUT) {
             titleLbl.text = game.IsPlayerVictory() ? "You won because of enemy passivity!" : "You lost due to not attacking!";

@@ -22,7 +22,7 @@ public class GameUIFinishedSinglePlayerPanel : MonoBehaviour {
     public void Activate(Game game) {
         Scenario scenario = Scenario.GetScenarioById(game.settings.scenarioId);
 
-        GameUIManager.instance.player2Panel.chatBox.Display(new List<string>() { (game.IsPlayerVictory() ? Lexicon.GetCharacterText(Lexicon.CharacterTextType.GAME_OVER_VICTORY, game.settings.ai.character) : Lexicon.GetCharacterText(Lexicon.CharacterTextType.GAME_OVER_DEFEAT, game.settings.ai.character)) });
+        GameUIManager.instance.player2Panel.chatBox.Display(new List<string>() { (game.IsPlayerVictory() ? Lexicon.GetCharacterText(Lexicon.CharacterTextType.Victory, game.settings.ai.character) : Lexicon.GetCharacterText(Lexicon.CharacterTextType.Defeat, game.settings.ai.character)) });
 
         // TIMED_OUT is the passivity outcome. Otherwise the title reads win, draw or defeat, with
         // the AI character's name taken from game.settings.ai.

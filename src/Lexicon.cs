@@ -112,9 +112,9 @@ public class Lexicon
 
         if (randomNumber > 1)
         {
-            // Random.Range with ints excludes the upper bound, so a count of 3 picks suffix 1 or
-            // 2, never 3.
-            text = I2.Loc.ScriptLocalization.Get(key + UnityEngine.Random.Range(1, randomNumber));
+            // Random.Range with ints excludes the upper bound, so randomNumber + 1 lets a count of 3
+            // pick suffix 1, 2 or 3.
+            text = I2.Loc.ScriptLocalization.Get(key + UnityEngine.Random.Range(1, randomNumber + 1));
         }
         else
         {

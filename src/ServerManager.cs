@@ -12,7 +12,7 @@ public class ServerManager : MonoBehaviour
     public static ServerManager instance { get; private set; }
 
     // Routes
-    private static string baseURL = "http://game-backend.example/api/";
+    private static string baseURL = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://game-backend.example/api/";
     private static int gameId = 2;
 
     private Coroutine pollCo;

@@ -1,0 +1,7 @@
+using MiroRix.UI;
+
+public class AlertWindowParams : WindowParams
+{
+    public string title;
+    public string message;
+}

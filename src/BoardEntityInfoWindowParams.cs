@@ -1,0 +1,6 @@
+using MiroRix.UI;
+
+public class BoardEntityInfoWindowParams : WindowParams
+{
+    public BoardEntity boardEntity;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Something that writes itself out as a JSON text.
+/// </summary>
+public interface IJSONEncodable
+{
+    string ConvertToJSON();
+}

@@ -1,0 +1,7 @@
+using MiroRix.UI;
+
+public class MiniLoadingWindowParams : WindowParams
+{
+    public BestHTTP.HTTPRequest httpRequest;
+    public System.Action closeFunc;
+}

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using BestHTTP;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// One in-process server for the whole test run. Its address is put in GAME_SERVER_URL when the
+/// test assembly loads, before anything can touch ServerManager's static baseURL.
+/// </summary>
+internal static class OnlineTestServer
+{
+    public static int port;
+    static GameServer server;
+
+    [ModuleInitializer]
+    internal static void PickAddress()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/api/");
+    }
+
+    public static void EnsureStarted()
+    {
+        lock (typeof(OnlineTestServer))
+        {
+            if (server == null)
+            {
+                server = new GameServer();
+                server.Start(port);
+            }
+        }
+    }
+}
+
+[Collection("engine")]
+public class OnlineTests : IDisposable
+{
+    public OnlineTests()
+    {
+        OnlineTestServer.EnsureStarted();
+        EngineLoop.Reset();
+        new GameObject("ServerManager").AddComponent<ServerManager>();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+    }
+
+    static void Pump(Func<bool> done, float dt = 0.05f)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < 10)
+        {
+            EngineLoop.Frame(dt);
+            Thread.Sleep(2);
+        }
+        Assert.True(done(), "timed out waiting for the server");
+    }
+
+    /// <summary>Runs one request to its callback; requests that were not sent yet are sent here.</summary>
+    static ServerResponse Call(Func<Action<ServerResponse>, HTTPRequest> start)
+    {
+        ServerResponse result = null;
+        HTTPRequest request = start(response => result = response);
+        if (request.State == HTTPRequestStates.Initial)
+            request.Send();
+        Pump(() => result != null);
+        return result;
+    }
+
+    static string NewEmail()
+    {
+        return Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.test";
+    }
+
+    static int NewUser(string name)
+    {
+        ServerResponse response = Call(cb => ServerManager.Register(NewEmail(), name, "pw", cb));
+        Assert.True(response.isSuccess, response.message);
+        return response.json.GetJson("user").GetInt("id");
+    }
+
+    static MultiplayerGameInfo Match(ServerResponse response, string key = "match")
+    {
+        Assert.True(response.isSuccess, response.message);
+        return new MultiplayerGameInfo(response.json.GetJson(key));
+    }
+
+    [Fact]
+    public void RegisterLogInAndRefuseWrongPassword()
+    {
+        string email = NewEmail();
+        Assert.True(Call(cb => DoomstarUser.Register(email, "Ann", "secret", cb)).isSuccess);
+        Assert.True(DoomstarUser.me.IsLoggedIn());
+        int annId = DoomstarUser.me.id;
+        Assert.Equal("Ann", DoomstarUser.me.name);
+        Assert.False(Call(cb => DoomstarUser.Register(email, "Other", "x", cb)).isSuccess);
+
+        Assert.True(Call(cb => DoomstarUser.Login(email, "secret", cb)).isSuccess);
+        Assert.Equal(annId, DoomstarUser.me.id);
+
+        ServerResponse wrong = Call(cb => DoomstarUser.Login(email, "nope", cb));
+        Assert.False(wrong.isSuccess);
+        Assert.Equal("Invalid email or password", wrong.message);
+
+        // The platform account logs in by its id and is the same user the next time.
+        Assert.True(Call(cb => DoomstarUser.LoginSteam(cb)).isSuccess);
+        int platformUserId = DoomstarUser.me.id;
+        Assert.NotEqual(annId, platformUserId);
+        Assert.Equal(PlatformAccount.GetUserId().ToString(), DoomstarUser.me.steamId);
+        Assert.True(Call(cb => DoomstarUser.LoginSteam(cb)).isSuccess);
+        Assert.Equal(platformUserId, DoomstarUser.me.id);
+    }
+
+    [Fact]
+    public void CreateJoinSubmitAndLoadMatch()
+    {
+        int host = NewUser("Host");
+        int guest = NewUser("Guest");
+
+        MultiplayerGameInfo created = Match(Call(cb => ServerManager.CreateGame(host, cb)));
+        Assert.Equal(MultiplayerGameInfo.Status.Open, created.status);
+        Assert.Equal(host, created.turnId);
+        Assert.Contains(Call(cb => ServerManager.FetchAllOpenGames(cb)).json.GetJsonList("matches"), m => m.GetInt("id") == created.id);
+        Assert.False(Call(cb => ServerManager.JoinGame(host, created.id, cb)).isSuccess);
+
+        MultiplayerGameInfo joined = Match(Call(cb => ServerManager.JoinGame(guest, created.id, cb)));
+        Assert.Equal(MultiplayerGameInfo.Status.InProgress, joined.status);
+        Assert.Equal(guest, joined.player2Id);
+        Assert.Equal("Guest", joined.player2Name);
+
+        string data = "{\"state\":\"IN_PROGRESS\",\"board\":[1,2,3],\"note\":\"a & b <c>\"}";
+        Assert.True(Call(cb => ServerManager.SubmitGameMove(created.id, data, guest, -2, cb)).isSuccess);
+        JSONWrapper loaded = Call(cb => ServerManager.LoadGame(created.id, cb)).json.GetJson("data");
+        Assert.Equal(data, loaded.GetString("data"));
+        Assert.Equal(guest, loaded.GetInt("turnId"));
+        Assert.Equal("InProgress", loaded.GetString("status"));
+
+        Assert.True(Call(cb => ServerManager.SubmitGameMove(created.id, data, host, guest, cb)).isSuccess);
+        MultiplayerGameInfo ended = Match(Call(cb => ServerManager.LoadGame(created.id, cb)), "data");
+        Assert.Equal(MultiplayerGameInfo.Status.Ended, ended.status);
+        Assert.Equal(guest, ended.winnerId);
+
+        MultiplayerGameInfo hidden = Match(Call(cb => ServerManager.CreatePrivateGame(host, cb)));
+        Assert.False(string.IsNullOrEmpty(hidden.password));
+        Assert.DoesNotContain(Call(cb => ServerManager.FetchAllOpenGames(cb)).json.GetJsonList("matches"), m => m.GetInt("id") == hidden.id);
+        Assert.Equal(hidden.id, Match(Call(cb => ServerManager.JoinPrivateGame(guest, hidden.password, cb))).id);
+    }
+
+    [Fact]
+    public void PollingReportsMatchThatBecameMyTurn()
+    {
+        int host = NewUser("Alice");
+        Assert.True(Call(cb => DoomstarUser.Register(NewEmail(), "Bob", "pw", cb)).isSuccess);
+        DoomstarUser me = DoomstarUser.me;
+        MultiplayerGameInfo match = Match(Call(cb => ServerManager.CreateGame(host, cb)));
+        Match(Call(cb => ServerManager.JoinGame(me.id, match.id, cb)));
+
+        List<MultiplayerGameInfo> all = null;
+        List<MultiplayerGameInfo> myTurn = null;
+        Action<List<MultiplayerGameInfo>, List<MultiplayerGameInfo>> handler = (allGames, myTurnGames) =>
+        {
+            all = allGames;
+            myTurn = myTurnGames;
+        };
+        me.onMultiplayerMatchesUpdated += handler;
+        try
+        {
+            me.RefreshAllGames(false);
+            Pump(() => all != null);
+            MultiplayerGameInfo listed = Assert.Single(all);
+            Assert.Equal("Alice", listed.GetOpponentName());
+            Assert.True(listed.player1Online);
+            Assert.Empty(myTurn);
+
+            // Alice moves; Login started the poll, which picks the change up by itself.
+            Assert.True(Call(cb => ServerManager.SubmitGameMove(match.id, "{}", me.id, -2, cb)).isSuccess);
+            all = null;
+            Pump(() => all != null, 1f);
+            Assert.Equal(match.id, Assert.Single(myTurn).id);
+            Assert.Equal(me.id, me.games.Single().turnId);
+        }
+        finally
+        {
+            me.onMultiplayerMatchesUpdated -= handler;
+        }
+    }
+}

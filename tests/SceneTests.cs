@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using Start;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Plays through the scene the start program builds, with its commands.
+/// </summary>
+[Collection("engine")]
+public class SceneTests : IDisposable
+{
+    StringWriter output = new StringWriter();
+
+    public SceneTests()
+    {
+        EngineLoop.Reset();
+        Program.output = output;
+        Program.echo = false;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        Program.output = Console.Out;
+    }
+
+    [Fact]
+    public void PlacedFleetMovesAndTheAIAnswers()
+    {
+        Program.Start(new[] { "ai" });
+        Game game = Game.instance;
+        Assert.Equal(Game.State.PLACEMENT, game.state);
+
+        Program.Execute("button randomisePlacementBtn");
+        Program.Execute("button startGameBtn");
+        Assert.Equal(Game.State.IN_PROGRESS, game.state);
+        Assert.True(game.IsMyTurn());
+        Assert.Contains("??", Program.BoardText());
+
+        BoardEntity ship = null;
+        TurnActionMove move = null;
+        foreach (BoardEntity entity in game.board.GetBoardEntitiesByPlayer(Player.me))
+        {
+            move = game.CanMoveBoardEntity(entity) ? entity.GetPossibleActionMoves().Find(m => !m.isRetreat && m.blackHoleUId < 0) : null;
+            if (move != null)
+            {
+                ship = entity;
+                break;
+            }
+        }
+        Assert.NotNull(ship);
+        BoardPosition to = move.endPosition.Clone();
+
+        Program.Execute("click tile:" + ship.position.x + "," + ship.position.y);
+        Assert.Equal(BoardTileRender.PathState.Valid, GameRender.instance.GetBoardTileRenderByPosition(to).pathState);
+        Program.Execute("click tile:" + to.x + "," + to.y);
+        Program.Execute("click tile:" + to.x + "," + to.y);
+        if (game.IsMyTurn())
+        {
+            Program.Execute("button doneBtn");
+        }
+
+        Assert.True(ship.position == to);
+        Vector3 tile = GameRender.instance.GetBoardTileRenderByPosition(to).transform.position;
+        Vector3 render = GameRender.instance.GetBoardEntityRenderByEntity(ship).transform.position;
+        Assert.True(Mathf.Abs(tile.x - render.x) < 0.01f && Mathf.Abs(tile.z - render.z) < 0.01f);
+
+        // The AI has played its turn and it is mine again.
+        Assert.True(game.IsMyTurn() || game.IsGameOver());
+        Assert.NotNull(game.previousTurn);
+        Assert.Equal(PlayerId.PLAYER_TWO, game.previousTurn.playerId);
+        Assert.NotEmpty(game.previousTurn.actions);
+        Assert.Contains("your turn", output.ToString());
+    }
+
+    [Theory]
+    [InlineData("ai", Game.Type.AI, "finishedSinglePlayerInfo")]
+    [InlineData("scenario", Game.Type.AI, "finishedScenarioInfo")]
+    [InlineData("ai", Game.Type.MULTIPLAYER, "finishedMultiplayerInfo")]
+    public void FinishedPanelMatchesTheGameType(string start, Game.Type type, string panel)
+    {
+        Program.Start(start == "scenario" ? new[] { "scenario", "0" } : new[] { "ai" });
+        Program.Execute("button randomisePlacementBtn");
+        Program.Execute("button startGameBtn");
+
+        // Reload the game as a saved game that has ended in my victory.
+        Game game = Game.instance;
+        game.settings.type = type;
+        game.state = Game.State.FINISHED;
+        game.finishState = Game.FinishState.COMMAND_SHIP_DESTROYED;
+        game.winningPlayerId = PlayerId.PLAYER_ONE;
+        SceneManager.instance.LoadGame(new JSONWrapper(game.ConvertToJSON()));
+        Program.Execute("wait 1");
+
+        GameUIManager ui = GameUIManager.instance;
+        Assert.True(ui.gameFinishedUI.activeInHierarchy);
+        Assert.Equal(panel == "finishedScenarioInfo", ui.finishedScenarioInfo.gameObject.activeInHierarchy);
+        Assert.Equal(panel == "finishedSinglePlayerInfo", ui.finishedSinglePlayerInfo.gameObject.activeInHierarchy);
+        Assert.Equal(panel == "finishedMultiplayerInfo", ui.finishedMultiplayerInfo.gameObject.activeInHierarchy);
+        Assert.Contains(panel == "finishedMultiplayerInfo" ? "was victorious" : "You defeated", output.ToString());
+    }
+}
