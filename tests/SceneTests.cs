@@ -100,4 +100,30 @@ public class SceneTests : IDisposable
         Assert.Equal(panel == "finishedMultiplayerInfo", ui.finishedMultiplayerInfo.gameObject.activeInHierarchy);
         Assert.Contains(panel == "finishedMultiplayerInfo" ? "was victorious" : "You defeated", output.ToString());
     }
+
+    [Fact]
+    public void ATileShowsTheTextureOfItsStatesWithCornersTurned()
+    {
+        Program.Start(new[] { "ai" });
+        BoardTileRender tile = GameRender.instance.GetBoardTileRenderByPosition(new BoardPosition(3, 3));
+        BoardTileRender corner = GameRender.instance.GetBoardTileRenderByPosition(new BoardPosition(0, 0));
+        tile.Reset();
+        corner.Reset();
+        Assert.Same(tile.mainTxr, tile.gridImage.texture);
+        Assert.Same(corner.mainCnrTxr, corner.gridImage.texture);
+        Assert.Equal(Quaternion.Euler(90f, 90f, 0f), corner.gridImage.transform.localRotation);
+
+        tile.SetBaseState(BoardTileRender.BaseState.P1);
+        tile.SetHoverState(BoardTileRender.HoverState.Hover);
+        Assert.Same(tile.p1HoverTxr, tile.gridImage.texture);
+        tile.SetSelectedState(BoardTileRender.SelectedState.Selected);
+        Assert.Same(tile.p1SelectedTxr, tile.gridImage.texture);
+        tile.SetPathState(BoardTileRender.PathState.Valid);
+        Assert.Same(tile.pathValidHoverTxr, tile.gridImage.texture);
+
+        corner.SetBaseState(BoardTileRender.BaseState.P2Placement);
+        Assert.Same(corner.p2PlacementAvailableCnrTxr, corner.gridImage.texture);
+        corner.SetPathState(BoardTileRender.PathState.P1Set);
+        Assert.Same(corner.p1PathCnrTxr, corner.gridImage.texture);
+    }
 }
