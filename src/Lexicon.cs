@@ -42,8 +42,9 @@ public class Lexicon
     public static string GetCharacterText(CharacterTextType type, AI.Character character)
     {
 
-        // Localization terms count characters from 1, so enum value 0 maps to Character1.
-        int characterNumber = (int)character + 1;
+        // Localization terms number the characters as the Name and Tagline cases below do:
+        // Admiral 1, CaptainLondi 2, Alien 3, Daniel 4.
+        int characterNumber = new int[] { 1, 3, 2, 4 }[(int)character];
 
         string key = string.Empty;
         int randomNumber = 1;
