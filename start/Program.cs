@@ -16,16 +16,16 @@ namespace Start
     public static class Program
     {
         public static TextWriter output = Console.Out;
-        public static bool echo;
+        public static bool echo, online;
 
         static Dictionary<TMP_Text, string> shownTexts = new Dictionary<TMP_Text, string>();
         static List<Window> shownWindows = new List<Window>();
-        static string lastBoard, lastButtons;
+        static string lastBoard, lastButtons, lastRows;
 
         public static int Main(string[] args)
         {
             echo = Console.IsInputRedirected;
-            output.WriteLine("commands: hover|click tile:x,y|slot:TYPE|ship:uid, down, up, button <name>, buttons, key escape, wait <s>, board, quit");
+            output.WriteLine("commands: hover|click tile:x,y|slot:TYPE|ship:uid, down, up, button <name>, buttons, key escape, wait <s>, board, menu, click row:id, quit");
             Start(args);
             string line;
             while ((line = Console.ReadLine()) != null && Execute(line))
@@ -35,17 +35,23 @@ namespace Start
         }
 
         /// <summary>
-        /// Builds the scene and loads a free game against the AI ("ai") or a scenario ("scenario N").
+        /// Builds the scene and loads a free game against the AI ("ai"), a scenario ("scenario N")
+        /// or plays online ("online platform|email:e:pw[:name] list|create|private|join id|joinpw pw").
         /// </summary>
         public static void Start(string[] args)
         {
             shownTexts.Clear();
             shownWindows.Clear();
-            lastBoard = lastButtons = string.Empty;
+            lastBoard = lastButtons = lastRows = string.Empty;
             Scene.Build();
             GameUIManager.instance.player1Panel.chatBox.onLineShown += line => Say(0, line);
             GameUIManager.instance.player2Panel.chatBox.onLineShown += line => Say(1, line);
-
+            if (args.Length >= 2 && args[0] == "online")
+            {
+                Online(args);
+                Settle();
+                return;
+            }
             Game.Settings settings = args.Length >= 2 && args[0] == "scenario" ? Scenario.GetScenarioById(int.Parse(args[1])).gameSettings : Scenario.GetFreeGameSettings();
             JSONWrapper json = new JSONWrapper();
             json.Put("settings", settings);
@@ -86,6 +92,8 @@ namespace Start
                     Step();
                     break;
                 case "click":
+                    if (ClickRow(arg))
+                        break;
                     if (!Hover(arg))
                         return true;
                     Input.PressMouse(0);
@@ -94,6 +102,8 @@ namespace Start
                     Step();
                     break;
                 case "button":
+                    if (ClickRow(arg))
+                        break;
                     Button button = FindButton(arg);
                     if (button == null)
                     {
@@ -121,9 +131,16 @@ namespace Start
                 case "wait":
                     float seconds;
                     float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds);
-                    for (int i = 0; i < seconds * 30; i++)
+                    // Stops early when the turn alert of an online match shows.
+                    GameObject alert = OverlayUIManager.instance.matchAlert.gameObject;
+                    bool shown = alert.activeSelf;
+                    for (int i = 0; i < seconds * 30 && (shown || !alert.activeSelf); i++)
                         Step();
                     break;
+                case "menu":
+                    SceneManager.instance.ReturnToMainMenu();
+                    arg = "1";
+                    goto case "wait";
                 default:
                     output.WriteLine("unknown command " + parts[0]);
                     return true;
@@ -167,6 +184,74 @@ namespace Start
             return found != null && found.gameObject.activeInHierarchy ? found.transform : null;
         }
 
+        /// <summary>
+        /// Clicks the shown main menu row of match "row:id", then waits for the match to load.
+        /// </summary>
+        static bool ClickRow(string target)
+        {
+            if (!target.StartsWith("row:"))
+                return false;
+            foreach (ExistingGameRow row in SceneManager.instance.mainMenu.GetComponentsInChildren<ExistingGameRow>())
+            {
+                if ("row:" + row.multiplayerGameInfo.id == target)
+                {
+                    row.mainBtn.onClick.Invoke();
+                    for (int i = 0; i < 3000 && Game.instance == null; i++)
+                        Step();
+                    return true;
+                }
+            }
+            output.WriteLine("no " + target + " shown");
+            return true;
+        }
+
+        /// <summary>
+        /// Sends a request and runs frames until its answer; null on failure.
+        /// </summary>
+        static ServerResponse Ask(Func<Action<ServerResponse>, BestHTTP.HTTPRequest> request)
+        {
+            ServerResponse answer = null;
+            request(r => answer = r).Send();
+            for (int i = 0; i < 3000 && answer == null; i++)
+                Step();
+            if (answer == null || !answer.isSuccess)
+                output.WriteLine("server: " + (answer == null ? "no answer" : answer.message));
+            return answer != null && answer.isSuccess ? answer : null;
+        }
+
+        /// <summary>
+        /// Logs in (registering first when a name is given), then lists the open matches, or
+        /// creates or joins one and loads it.
+        /// </summary>
+        static void Online(string[] args)
+        {
+            online = true;
+            string[] login = args[1].Split(':');
+            if (login.Length > 3)
+                Ask(f => DoomstarUser.Register(login[1], login[3], login[2], f));
+            if ((login[0] == "platform" ? Ask(f => DoomstarUser.LoginSteam(f)) : Ask(f => DoomstarUser.Login(login[1], login.Length > 2 ? login[2] : string.Empty, f))) == null)
+                return;
+            output.WriteLine("logged in as " + DoomstarUser.me.name + ", id " + DoomstarUser.me.id);
+            int id = DoomstarUser.me.id, matchId;
+            string action = args.Length > 2 ? args[2] : "list", arg = args.Length > 3 ? args[3] : string.Empty;
+            int.TryParse(arg, out matchId);
+            ServerResponse r = action == "create" ? Ask(f => ServerManager.CreateGame(id, f)) : action == "private" ? Ask(f => ServerManager.CreatePrivateGame(id, f))
+                : action == "join" ? Ask(f => ServerManager.JoinGame(id, matchId, f)) : action == "joinpw" ? Ask(f => ServerManager.JoinPrivateGame(id, arg, f))
+                : Ask(f => ServerManager.FetchAllOpenGames(f));
+            if (r == null || !r.json.Has("match"))
+            {
+                foreach (JSONWrapper open in r != null ? r.json.GetJsonList("matches") : new List<JSONWrapper>())
+                    output.WriteLine("open match " + open.GetInt("id") + " by " + open.GetString("player1Name"));
+                return;
+            }
+            JSONWrapper match = r.json.GetJson("match");
+            if (match.GetString("password") != null)
+                output.WriteLine("password: " + match.GetString("password"));
+            r = Ask(f => ServerManager.LoadGame(match.GetInt("id"), f));
+            if (r != null)
+                SceneManager.instance.LoadGame(r.json.GetJson("data"));
+        }
+
         static Button FindButton(string name)
         {
             foreach (Button button in Scene.root.GetComponentsInChildren<Button>())
@@ -181,6 +266,9 @@ namespace Start
         {
             EngineLoop.Frame();
             Observe();
+            // Online, frames pass slowly enough for the server's answers to arrive.
+            if (online)
+                System.Threading.Thread.Sleep(2);
         }
 
         /// <summary>
@@ -190,6 +278,8 @@ namespace Start
         public static bool IsIdle()
         {
             Game game = Game.instance;
+            if (WindowManager.instance.GetCurrentWindows().Exists(w => w is MiniLoadingWindow))
+                return false;
             if (game == null)
                 return true;
             if (game.isProcessingTurnAction || GameRender.instance.IsAnyRenderMoving() || CameraManager.instance.mainCam.GetComponent<iTween.MoveRunner>() != null)
@@ -267,6 +357,13 @@ namespace Start
                     output.WriteLine("window closed: " + window.name);
             }
             shownWindows = windows;
+
+            string rows = string.Empty;
+            foreach (ExistingGameRow row in SceneManager.instance.mainMenu.GetComponentsInChildren<ExistingGameRow>())
+                rows += "row:" + row.multiplayerGameInfo.id + " " + Strip(row.opponentNameLbl.text) + ", " + row.lastTurnLbl.text + "\n";
+            if (rows != lastRows)
+                output.Write(rows);
+            lastRows = rows;
         }
 
         static char Mark(BoardTileRender tile)

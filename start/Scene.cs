@@ -94,6 +94,10 @@ namespace Start
             SceneManager sceneManager = Add<SceneManager>("sceneManager", r);
             sceneManager.mainMenu = Make("mainMenu", r, false);
             sceneManager.campaignMenu = Make("campaignMenu", r, false);
+            MultiplayerMenu menu = sceneManager.mainMenu.AddComponent<MultiplayerMenu>();
+            menu.rowPrefab = Add<ExistingGameRow>("row", prefabs.transform);
+            Wire(menu.rowPrefab, "row");
+            menu.rowParent = Make("rows", menu.transform).transform;
             Add<ServerManager>("serverManager", r);
 
             // Game render and its prefabs: tile, axis label, ship, one model per entity type.
