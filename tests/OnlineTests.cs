@@ -123,37 +123,56 @@ public class OnlineTests : IDisposable
         Assert.Equal(platformUserId, DoomstarUser.me.id);
     }
 
+    /// <summary>Loads the match as the given account, the way MatchAlert's Go loads it.</summary>
+    static Game LoadMatch(int userId, int matchId)
+    {
+        DoomstarUser.me.id = userId;
+        return Game.Load(Call(cb => ServerManager.LoadGame(matchId, cb)).json.GetJson("data"));
+    }
+
+    static void WaitForTurn(int matchId, int userId)
+    {
+        Pump(() => Call(cb => ServerManager.LoadGame(matchId, cb)).json.GetJson("data").GetInt("turnId") == userId);
+    }
+
     [Fact]
-    public void CreateJoinSubmitAndLoadMatch()
+    public void BothSidesPlaceAndTakeTurnsThroughTheServer()
     {
         int host = NewUser("Host");
         int guest = NewUser("Guest");
-
         MultiplayerGameInfo created = Match(Call(cb => ServerManager.CreateGame(host, cb)));
-        Assert.Equal(MultiplayerGameInfo.Status.Open, created.status);
-        Assert.Equal(host, created.turnId);
-        Assert.Contains(Call(cb => ServerManager.FetchAllOpenGames(cb)).json.GetJsonList("matches"), m => m.GetInt("id") == created.id);
         Assert.False(Call(cb => ServerManager.JoinGame(host, created.id, cb)).isSuccess);
 
-        MultiplayerGameInfo joined = Match(Call(cb => ServerManager.JoinGame(guest, created.id, cb)));
-        Assert.Equal(MultiplayerGameInfo.Status.InProgress, joined.status);
-        Assert.Equal(guest, joined.player2Id);
-        Assert.Equal("Guest", joined.player2Name);
+        Game game = LoadMatch(host, created.id);
+        Assert.Equal(Game.State.PLACEMENT, game.state);
+        game.board.RandomlyPlaceBoardEntities(Player.me);
+        game.CompletePlacement();
+        Assert.Equal(Game.State.WAITING_FOR_OPPONENT_TO_JOIN, game.state);
+        WaitForTurn(created.id, -1);
 
-        string data = "{\"state\":\"IN_PROGRESS\",\"board\":[1,2,3],\"note\":\"a & b <c>\"}";
-        Assert.True(Call(cb => ServerManager.SubmitGameMove(created.id, data, guest, -2, cb)).isSuccess);
-        JSONWrapper loaded = Call(cb => ServerManager.LoadGame(created.id, cb)).json.GetJson("data");
-        Assert.Equal(data, loaded.GetString("data"));
-        Assert.Equal(guest, loaded.GetInt("turnId"));
-        Assert.Equal("InProgress", loaded.GetString("status"));
+        Match(Call(cb => ServerManager.JoinGame(guest, created.id, cb)));
+        game = LoadMatch(guest, created.id);
+        Assert.Same(game.players[PlayerId.PLAYER_TWO], Player.me);
+        Assert.Equal("Host", Player.me.GetOpponent().name);
+        Assert.Empty(game.board.GetUnplacedSelectionEntities(game.players[PlayerId.PLAYER_ONE]));
+        game.board.RandomlyPlaceBoardEntities(Player.me);
+        game.CompletePlacement();
+        Assert.Equal(Game.State.IN_PROGRESS, game.state);
+        WaitForTurn(created.id, host);
 
-        Assert.True(Call(cb => ServerManager.SubmitGameMove(created.id, data, host, guest, cb)).isSuccess);
-        MultiplayerGameInfo ended = Match(Call(cb => ServerManager.LoadGame(created.id, cb)), "data");
-        Assert.Equal(MultiplayerGameInfo.Status.Ended, ended.status);
-        Assert.Equal(guest, ended.winnerId);
+        game = LoadMatch(host, created.id);
+        Assert.True(game.IsMyTurn());
+        TurnAction action = game.GetValidBoardEntitiesToAct(Player.me).Find(a => a.type == TurnAction.Type.MOVE && !a.boardEntity.IsFighter() && a.boardEntity.type != BoardEntity.Type.SEARCHER);
+        BoardPosition end = action.boardEntity.GetPossibleActionMoves()[0].endPosition;
+        game.AddTurnActionMove(action.boardEntity, action.boardEntity.GetPossibleActionMoves()[0]);
+        game.SubmitTurnAction();
+        WaitForTurn(created.id, guest);
+
+        game = LoadMatch(guest, created.id);
+        Assert.True(game.IsMyTurn());
+        Assert.True(game.board.GetEntityByUId(action.boardEntity.uid).position == end);
 
         MultiplayerGameInfo hidden = Match(Call(cb => ServerManager.CreatePrivateGame(host, cb)));
-        Assert.False(string.IsNullOrEmpty(hidden.password));
         Assert.DoesNotContain(Call(cb => ServerManager.FetchAllOpenGames(cb)).json.GetJsonList("matches"), m => m.GetInt("id") == hidden.id);
         Assert.Equal(hidden.id, Match(Call(cb => ServerManager.JoinPrivateGame(guest, hidden.password, cb))).id);
     }

@@ -37,6 +37,8 @@ public class SceneTests : IDisposable
         Assert.Equal(Game.State.IN_PROGRESS, game.state);
         Assert.True(game.IsMyTurn());
         Assert.Contains("??", Program.BoardText());
+        // The camera has flown in and the opponent greets me.
+        Assert.Contains("chat " + game.players[PlayerId.PLAYER_TWO].name + ":", output.ToString());
 
         BoardEntity ship = null;
         TurnActionMove move = null;
@@ -125,5 +127,22 @@ public class SceneTests : IDisposable
         Assert.Same(corner.p2PlacementAvailableCnrTxr, corner.gridImage.texture);
         corner.SetPathState(BoardTileRender.PathState.P1Set);
         Assert.Same(corner.p1PathCnrTxr, corner.gridImage.texture);
+    }
+
+    [Fact]
+    public void ADestroyedShipExplodesAndTheExplosionGoesBackToItsPool()
+    {
+        Program.Start(new[] { "ai" });
+        Program.Execute("button randomisePlacementBtn");
+        Program.Execute("button startGameBtn");
+        BoardEntity ship = Game.instance.board.GetBoardEntitiesByPlayer(Player.me)[0];
+        ship.state = BoardEntity.State.DESTROYED;
+        EngineLoop.Frame();
+        GameObject explosion = AssetsManager.instance.GetComponentInChildren<AssetManagerAutoReset>().gameObject;
+        Assert.False(GameRender.instance.GetBoardEntityRenderByEntity(ship).gameObject.activeSelf);
+
+        Program.Execute("wait 2");
+        Assert.False(explosion.activeSelf);
+        Assert.Same(explosion, AssetsManager.instance.GetExplosion(explosion.GetComponent<AssetManagerAutoReset>().id, Vector3.zero));
     }
 }
