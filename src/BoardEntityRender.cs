@@ -51,7 +51,10 @@ public class BoardEntityRender : MonoBehaviour
         {
             return destination;
         }
-        return tileRender.transform.position + new Vector3(0, height, 0);
+        // Ships sharing a tile stand side by side, so each can be clicked.
+        List<BoardEntity> sharing = Game.instance.board.GetBoardEntitiesByPosition(boardEntity.position);
+        float offset = boardEntity.position != null && sharing.Count > 1 ? (sharing.IndexOf(boardEntity) - (sharing.Count - 1) / 2f) * 2f : 0;
+        return tileRender.transform.position + new Vector3(offset, height, 0);
     }
 
     /// <summary>
