@@ -48,8 +48,13 @@ public class DoomstarUser
         return ServerManager.Login(email, password, response => OnLogin(response, responseFunc)).Send();
     }
 
+    /// <summary>
+    /// SimpleLoginSteam reports the platform account to the server through a plain web request
+    /// that only logs its answer; the login itself gives the account's data.
+    /// </summary>
     public static HTTPRequest LoginSteam(Action<ServerResponse> responseFunc = null)
     {
+        ServerManager.instance.StartCoroutine(ServerManager.SimpleLoginSteam(PlatformAccount.GetUserId().ToString(), PlatformAccount.GetUserName()));
         return ServerManager.LoginSteam(PlatformAccount.GetUserId().ToString(), PlatformAccount.GetUserName(), response => OnLogin(response, responseFunc)).Send();
     }
 
