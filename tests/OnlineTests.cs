@@ -138,6 +138,7 @@ public class OnlineTests : IDisposable
     [Fact]
     public void BothSidesPlaceAndTakeTurnsThroughTheServer()
     {
+        UnityEngine.Random.InitState(1);
         int host = NewUser("Host");
         int guest = NewUser("Guest");
         MultiplayerGameInfo created = Match(Call(cb => ServerManager.CreateGame(host, cb)));
