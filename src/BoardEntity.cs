@@ -225,6 +225,7 @@ public class BoardEntity : IJSONEntity, IJSONEncodable
                 game.currentTurnAction.subMoves.ForEach(move => usedBlackHoleUIds.Add(move.blackHoleUId));
         }
 
+        Player opponent = owner.GetOpponent();
         int range = (IsFighter() || asUnknown) ? System.Math.Max(board.width, board.length) : 1;
         int[,] directions = { { 0, 1 }, { 0, -1 }, { 1, 0 }, { -1, 0 } };
         for (int d = 0; d < 4; d++)
@@ -242,7 +243,7 @@ public class BoardEntity : IJSONEntity, IJSONEncodable
                         moves.Add(new TurnActionMove(this, target, blackHole.uid));
                     break;
                 }
-                if (board.GetBoardEntityByPositionAndPlayer(target, owner.GetOpponent()) != null)
+                if (board.GetBoardEntityByPositionAndPlayer(target, opponent) != null)
                 {
                     moves.Add(new TurnActionMove(this, target));
                     break;

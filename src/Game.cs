@@ -251,9 +251,9 @@ public class Game : IJSONEntity, IJSONEncodable
             return;
 
         TurnAction action = currentTurnAction;
-        currentTurnAction = null;
         if (action == null || action.IsEmpty())
         {
+            currentTurnAction = null;
             if (currentMovePromptType == MovePromptType.CHOOSE_FIGHTER_RETREAT || currentMovePromptType == MovePromptType.LIGHT_FIGHTER_MINEFIELD_RESOLUTION)
                 return;
             EndTurn();
@@ -263,11 +263,9 @@ public class Game : IJSONEntity, IJSONEncodable
 
         TurnActionMove lastMove = action.subMoves[action.subMoves.Count - 1];
         if (lastMove.blackHoleUId >= 0)
-        {
-            currentTurnAction = action;
             return;
-        }
 
+        currentTurnAction = null;
         AddToCurrentTurn(action);
         BoardEntity mover = action.boardEntity;
         MovePromptType prompt = currentMovePromptType;
