@@ -172,7 +172,7 @@ public class Game : IJSONEntity, IJSONEncodable
     /// <summary>
     /// Saves my layout for "Use last selection" and starts play once everything is placed.
     /// </summary>
-    public void CompletePlacement()
+    public void CompletePlacement(bool isOnServersCopy = false)
     {
         if (state != State.PLACEMENT || board.GetUnplacedSelectionEntities(Player.me).Count > 0)
             return;
@@ -183,7 +183,21 @@ public class Game : IJSONEntity, IJSONEncodable
         PlayerPrefs.SetString("myStartingEntities_" + settings.mode + "_" + settings.boardWidth + "x" + settings.boardLength, layout.ConvertToJSON());
 
         currentPlayerId = PlayerId.PLAYER_ONE;
-        if (settings.type == Type.MULTIPLAYER)
+        if (settings.type == Type.MULTIPLAYER && matchId >= 0 && !isOnServersCopy)
+        {
+            // The other player may have placed since this copy was loaded, so my fleet is put into
+            // the server's current copy of the match, loaded the way a match is entered.
+            List<BoardEntity> myEntities = board.GetBoardEntitiesByPlayer(Player.me);
+            MiroRix.UI.WindowManager.instance.OpenWindowOverlay<MiniLoadingWindow>(new MiniLoadingWindowParams() { httpRequest = ServerManager.LoadGame(matchId, response =>
+            {
+                if (!response.isSuccess)
+                    return;
+                SceneManager.instance.LoadGame(response.json.GetJson("data"));
+                instance.board.PlaceBoardEntitiesByReference(Player.me, Player.me.id, myEntities);
+                instance.CompletePlacement(true);
+            }) });
+        }
+        else if (settings.type == Type.MULTIPLAYER)
         {
             SetState(IsOpponentReady() ? State.IN_PROGRESS : State.WAITING_FOR_OPPONENT_TO_JOIN);
             SubmitToServer();

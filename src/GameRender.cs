@@ -166,8 +166,7 @@ public class GameRender : MonoBehaviour
         }
         foreach (BoardTileRender tileRender in tileRenders)
         {
-            tileRender.SoftReset();
-            tileRender.ResetDebugAI();
+            tileRender.Reset();
         }
         foreach (BoardTileRender slot in slotRenders.Values)
         {

@@ -15,12 +15,12 @@ public class GameUIFinishedMultiplayerPanel : MonoBehaviour {
     }
 
     /// <summary>
-    /// Expects game.winningPlayerId to name one of the game's players, since the result is
-    /// dereferenced directly.
+    /// Names the winner, or after a draw (game.winningPlayerId -1, no such player) the opponent who
+    /// was destroyed along with me.
     /// </summary>
     public void Activate(Game game) {
         Player winningPlayer = game.GetPlayerById(game.winningPlayerId);
-        titleLbl.text = winningPlayer.name + " was victorious!";
+        titleLbl.text = winningPlayer == null ? "You and " + Player.me.GetOpponent().name + " destroyed each other!" : winningPlayer.name + " was victorious!";
 
         gameObject.SetActive(true);
     }

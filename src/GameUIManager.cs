@@ -198,6 +198,7 @@ public class GameUIManager : MonoBehaviour {
 
     private void Game_onSubmitTurnAction() {
         doneBtn.gameObject.SetActive(false);
+        InputManager.instance.ResetCurrentTurnSequence();
 
         OnSelectedBoardEntity(null);
     }

@@ -135,15 +135,18 @@ public class InputManager : MonoBehaviour
         }
 
         possibleSequenceEntries.Clear();
+        // The picked step shows as part of my path until the move is played or cancelled.
+        GameRender.instance.GetBoardTileRenderByPosition(newSequenceEntry.endPosition).SetPathState(BoardTileRender.GetMyPathState(), null);
         Game.instance.AddTurnActionMove(movingEntity, newSequenceEntry);
     }
     /// <summary>
     /// Drops the chosen entity and its options and clears the pending turn action in Game. It does
-    /// not clear tile path states itself.
+    /// not clear tile path states itself. The HUD calls it once a turn action is submitted.
     /// </summary>
-    private void ResetCurrentTurnSequence()
+    public void ResetCurrentTurnSequence()
     {
         currentSpecialBoardEntityRender = null;
+        movingEntity = null;
         gameUIManager.OnSelectedBoardEntity(null);
         //clear all the path
         possibleSequenceEntries.Clear();
@@ -291,6 +294,10 @@ public class InputManager : MonoBehaviour
                             BoardPosition selectedBoardPosition = boardTileRender.boardPosition;
 
                             var entities = Game.instance.board.GetBoardEntitiesByPositionAndPlayer(selectedBoardPosition, Player.me);
+                            // With none of mine there, an enemy ship on the tile is selected to show
+                            // what is known of it.
+                            if (entities.Count == 0)
+                                entities = Game.instance.board.GetBoardEntitiesByPositionAndPlayer(selectedBoardPosition, Player.me.GetOpponent());
                             BoardEntity selectedBoardEntity = currentSpecialBoardEntityRender != null ? currentSpecialBoardEntityRender.boardEntity : null;
                             // On a tile with exactly one own entity, that entity wins over the
                             // special one picked earlier.

@@ -49,7 +49,7 @@ public class OnlineTests : IDisposable
     {
         OnlineTestServer.EnsureStarted();
         EngineLoop.Reset();
-        new GameObject("ServerManager").AddComponent<ServerManager>();
+        Start.Scene.Build();
     }
 
     public void Dispose()
@@ -123,16 +123,44 @@ public class OnlineTests : IDisposable
         Assert.Equal(platformUserId, DoomstarUser.me.id);
     }
 
-    /// <summary>Loads the match as the given account, the way MatchAlert's Go loads it.</summary>
-    static Game LoadMatch(int userId, int matchId)
+    static JSONWrapper Fetch(int matchId)
     {
-        DoomstarUser.me.id = userId;
-        return Game.Load(Call(cb => ServerManager.LoadGame(matchId, cb)).json.GetJson("data"));
+        return Call(cb => ServerManager.LoadGame(matchId, cb)).json.GetJson("data");
     }
 
-    static void WaitForTurn(int matchId, int userId)
+    /// <summary>Enters the match as the given account, the way MatchAlert's Go enters it.</summary>
+    static Game LoadMatch(int userId, JSONWrapper match)
     {
-        Pump(() => Call(cb => ServerManager.LoadGame(matchId, cb)).json.GetJson("data").GetInt("turnId") == userId);
+        DoomstarUser.me.id = userId;
+        SceneManager.instance.LoadGame(match);
+        return Game.instance;
+    }
+
+    static void WaitFor(int matchId, Func<JSONWrapper, bool> isDone)
+    {
+        Pump(() => isDone(Fetch(matchId)));
+    }
+
+    /// <summary>Places my fleet at random and starts; the game is the one entered again from the server.</summary>
+    static Game Place(Game game)
+    {
+        game.board.RandomlyPlaceBoardEntities(Player.me);
+        game.CompletePlacement();
+        Pump(() => Game.instance.state != Game.State.PLACEMENT);
+        return Game.instance;
+    }
+
+    /// <summary>The guest joins and places first, then the host places on a copy entered before that.</summary>
+    static Game StartMatch(int host, int guest, int matchId)
+    {
+        JSONWrapper hostsCopy = Fetch(matchId);
+        Match(Call(cb => ServerManager.JoinGame(guest, matchId, cb)));
+        Game game = LoadMatch(guest, Fetch(matchId));
+        Assert.Same(game.players[PlayerId.PLAYER_TWO], Player.me);
+        Assert.Equal("Host", Player.me.GetOpponent().name);
+        Assert.Equal(Game.State.WAITING_FOR_OPPONENT_TO_JOIN, Place(game).state);
+        WaitFor(matchId, m => m.GetString("data") != string.Empty);
+        return Place(LoadMatch(host, hostsCopy));
     }
 
     [Fact]
@@ -144,38 +172,43 @@ public class OnlineTests : IDisposable
         MultiplayerGameInfo created = Match(Call(cb => ServerManager.CreateGame(host, cb)));
         Assert.False(Call(cb => ServerManager.JoinGame(host, created.id, cb)).isSuccess);
 
-        Game game = LoadMatch(host, created.id);
-        Assert.Equal(Game.State.PLACEMENT, game.state);
-        game.board.RandomlyPlaceBoardEntities(Player.me);
-        game.CompletePlacement();
-        Assert.Equal(Game.State.WAITING_FOR_OPPONENT_TO_JOIN, game.state);
-        WaitForTurn(created.id, -1);
-
-        Match(Call(cb => ServerManager.JoinGame(guest, created.id, cb)));
-        game = LoadMatch(guest, created.id);
-        Assert.Same(game.players[PlayerId.PLAYER_TWO], Player.me);
-        Assert.Equal("Host", Player.me.GetOpponent().name);
-        Assert.Empty(game.board.GetUnplacedSelectionEntities(game.players[PlayerId.PLAYER_ONE]));
-        game.board.RandomlyPlaceBoardEntities(Player.me);
-        game.CompletePlacement();
+        Game game = StartMatch(host, guest, created.id);
         Assert.Equal(Game.State.IN_PROGRESS, game.state);
-        WaitForTurn(created.id, host);
+        Assert.Empty(game.board.GetUnplacedSelectionEntities(Player.me.GetOpponent()));
+        WaitFor(created.id, m => m.GetInt("turnId") == host && m.GetString("data").Contains("IN_PROGRESS"));
 
-        game = LoadMatch(host, created.id);
+        game = LoadMatch(host, Fetch(created.id));
         Assert.True(game.IsMyTurn());
         TurnAction action = game.GetValidBoardEntitiesToAct(Player.me).Find(a => a.type == TurnAction.Type.MOVE && !a.boardEntity.IsFighter() && a.boardEntity.type != BoardEntity.Type.SEARCHER);
         BoardPosition end = action.boardEntity.GetPossibleActionMoves()[0].endPosition;
         game.AddTurnActionMove(action.boardEntity, action.boardEntity.GetPossibleActionMoves()[0]);
         game.SubmitTurnAction();
-        WaitForTurn(created.id, guest);
+        WaitFor(created.id, m => m.GetInt("turnId") == guest);
 
-        game = LoadMatch(guest, created.id);
+        game = LoadMatch(guest, Fetch(created.id));
         Assert.True(game.IsMyTurn());
         Assert.True(game.board.GetEntityByUId(action.boardEntity.uid).position == end);
 
         MultiplayerGameInfo hidden = Match(Call(cb => ServerManager.CreatePrivateGame(host, cb)));
         Assert.DoesNotContain(Call(cb => ServerManager.FetchAllOpenGames(cb)).json.GetJsonList("matches"), m => m.GetInt("id") == hidden.id);
         Assert.Equal(hidden.id, Match(Call(cb => ServerManager.JoinPrivateGame(guest, hidden.password, cb))).id);
+    }
+
+    [Fact]
+    public void ADrawEndsTheMatchOnTheServerWithNoWinner()
+    {
+        int host = NewUser("Host");
+        int matchId = Match(Call(cb => ServerManager.CreateGame(host, cb))).id;
+        Game game = StartMatch(host, NewUser("Guest"), matchId);
+        BoardEntity mine = game.board.GetBoardEntitiesByPlayer(Player.me).Find(e => e.IsCommandShip());
+        mine.SetPosition(new BoardPosition(0, 4));
+        game.board.GetBoardEntitiesByPlayer(Player.me.GetOpponent()).Find(e => e.IsCommandShip()).SetPosition(new BoardPosition(0, 3));
+        game.AddTurnActionMove(mine, mine.GetPossibleActionMoves().Find(m => m.endPosition == new BoardPosition(0, 3)));
+        game.SubmitTurnAction();
+
+        Assert.Equal(Game.FinishState.DRAWN, game.finishState);
+        Assert.Equal("You and Guest destroyed each other!", GameUIManager.instance.finishedMultiplayerInfo.titleLbl.text);
+        WaitFor(matchId, m => m.GetString("status") == "Ended" && m.GetInt("winnerId") == -1);
     }
 
     [Fact]

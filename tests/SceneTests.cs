@@ -76,6 +76,29 @@ public class SceneTests : IDisposable
         Assert.Contains("your turn", output.ToString());
     }
 
+    [Fact]
+    public void AnEnemyShipIsSelectedAndRevealedAndNoOptionOutlivesItsAction()
+    {
+        Program.Start(new[] { "ai" });
+        Program.Execute("button randomisePlacementBtn");
+        Program.Execute("button startGameBtn");
+        Game game = Game.instance;
+        BoardEntity enemy = game.board.GetBoardEntitiesByPlayer(Player.me.GetOpponent()).Find(e => e.position.y == 1 && e.position.x < 8);
+        BoardEntity searcher = game.board.GetBoardEntitiesByPlayer(Player.me).Find(e => e.type == BoardEntity.Type.SEARCHER);
+        searcher.SetPosition(new BoardPosition(enemy.position.x, 2));
+
+        Program.Execute("click tile:" + enemy.position.x + ",1");
+        Assert.Contains("shipInfoTitleLbl: UNKNOWN SHIP", output.ToString());
+        Program.Execute("button revealBtn");
+        Assert.True(enemy.isRevealed);
+
+        // The searcher's options are dropped once it is activated; an unlit tile then picks nothing.
+        Program.Execute("click tile:" + enemy.position.x + ",2");
+        Program.Execute("button activateBtn");
+        Program.Execute("click tile:" + (enemy.position.x + 1) + ",2");
+        Assert.Null(game.currentTurnAction);
+    }
+
     [Theory]
     [InlineData("ai", Game.Type.AI, "finishedSinglePlayerInfo")]
     [InlineData("scenario", Game.Type.AI, "finishedScenarioInfo")]
