@@ -322,7 +322,7 @@ public class AILogic
                 {
                     // Keeps only the cheapest path per entity and tile: a new path replaces the
                     // stored one only when it uses fewer black holes, ties keep the first found.
-                    if (blackHoleCount < existingTurnActionToThisPosition.subMoves.Count) // If the new move uses up less Black Holes...
+                    if (blackHoleCount < existingTurnActionToThisPosition.subMoves.Count - 1) // If the new move uses up less Black Holes...
                     {
                         allPossibleTurnActions.Remove(existingTurnActionToThisPosition); // Remove instance of existing move
                     }
@@ -435,11 +435,10 @@ public class AILogic
 
                     // Determine whether attacking would be nullified and 0 simply by dint of calculating with first entity
                     BoardEntity oppEntityAtTargetTile = Game.instance.board.GetBoardEntityByPositionAndPlayer(lastMove.endPosition, aiOpponent);
-                    if (myEntityAtTargetTile != null && myEntityAtTargetTile != lastMove.boardEntity)
+                    if (myEntityAtTargetTile != null && myEntityAtTargetTile != lastMove.boardEntity && oppEntityAtTargetTile != null)
                     {
-                        // Assumes an opponent also sits on the tile whenever an AI piece is there;
-                        // the AI piece already beating the defender sets this to 0, otherwise the
-                        // attacks are combined.
+                        // With an opponent on the tile too, the AI piece already beating the
+                        // defender sets this to 0, otherwise the attacks are combined.
                         if (myEntityAtTargetTile.GetPower(BoardEntity.PowerType.ATTACK) > oppEntityAtTargetTile.GetPower(BoardEntity.PowerType.DEFENCE))
                         {
                             myAttackingPower = 0; // Means no further calculation needed. SHORTCUTTY SHORTCUT.
@@ -620,8 +619,8 @@ public class AILogic
         {
             // Retreating/Advancing behaviour
             BoardPosition dir = targetBoardTile.position - boardEntity.position;
-            // Positive y counts as advancing; the same sign is used for both players.
-            if (dir.y > 0)
+            // Player two advances toward positive y, player one toward negative y.
+            if ((aiPlayer.id == 0 ? -dir.y : dir.y) > 0)
             {
                 weight += 0.7F;
             }

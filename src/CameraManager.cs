@@ -79,7 +79,7 @@ public class CameraManager : MonoBehaviour
                     "position", mainGamePosition,
                     "islocal", true,
                     "easetype", iTween.EaseType.easeInOutSine,
-                    "looktime", centreBoardPos,
+                    "looktarget", centreBoardPos,
                     "oncomplete", "OnComplete",
                     "oncompletetarget", gameObject
                 ));

@@ -81,9 +81,9 @@ public class ExistingGameRow : MonoBehaviour {
         }
         opponentNameLbl.text = opponentNameLbl.text;
 
-        // One hour is added to the local clock before lastEdited is subtracted. For example, local
-        // 12:00 becomes 13:00, and a lastEdited of 12:30 gives 1800 seconds to FormatTimeSingle.
-        System.DateTime lastEditedEstern = DateTime.Now;
+        // lastEdited is the server's clock, one hour ahead of UTC. For example, 12:00 UTC becomes
+        // 13:00, and a lastEdited of 12:30 gives 1800 seconds to FormatTimeSingle.
+        System.DateTime lastEditedEstern = DateTime.UtcNow;
         lastEditedEstern = lastEditedEstern.AddHours(1);
         lastTurnLbl.text = ((lastEditedEstern - multiplayerGameInfo.lastEdited).TotalSeconds).FormatTimeSingle() + " ago";
 

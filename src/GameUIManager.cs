@@ -236,6 +236,7 @@ public class GameUIManager : MonoBehaviour {
                 useLastSelectionBtn.gameObject.SetActive(PlayerPrefs.GetString("myStartingEntities_" + Game.instance.settings.mode + "_" + Game.instance.settings.boardWidth + "x" + Game.instance.settings.boardLength, string.Empty).Length > 0);
                 break;
             case Game.State.WAITING_FOR_OPPONENT_TO_JOIN:
+                gameWaitingForOpponentToJoinUI.SetActive(true);
                 turnInfoTitleLbl.text = "Waiting for opponent";
                 break;
             case Game.State.IN_PROGRESS:

@@ -488,9 +488,9 @@ public class InputManager : MonoBehaviour
             else if (selectedPlacementBoardEntityRender != null && currentBoardTileRender != null)
             {
                 // double click placed
-                hasSuccessfullyClickPlaced = true;
                 if (Game.instance.board.PlaceEntityOnSelectionPosition(Player.me, selectedPlacementBoardEntityRender.boardEntity, currentBoardTileRender.boardPosition, true))
                 {
+                    hasSuccessfullyClickPlaced = true;
                     selectedPlacementBoardEntityRender.CustomUpdate();
                     currentBoardTileRender.SetBaseState(BoardTileRender.BaseState.None);
                 }

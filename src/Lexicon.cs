@@ -52,7 +52,6 @@ public class Lexicon
         // TryGetValue sets the count to 0 on a miss, overwriting the 1 set above.
         dialogueAmount.TryGetValue(type, out randomNumber);
 
-        // Confused and Random have counts but no key case, so they end with an empty key.
         switch (type)
         {
             case CharacterTextType.Name:
@@ -98,6 +97,12 @@ public class Lexicon
                 break;
             case CharacterTextType.ConflictDrawn:
                 key = "Character" + characterNumber + "/ConflictDrawn";
+                break;
+            case CharacterTextType.Confused:
+                key = "Character" + characterNumber + "/Confused";
+                break;
+            case CharacterTextType.Random:
+                key = "Character" + characterNumber + "/Random";
                 break;
             case CharacterTextType.Victory:
                 key = "Character" + characterNumber + "/Victory";

@@ -3,7 +3,7 @@ using System.Globalization;
 
 /// <summary>
 /// One online match as the server lists it. lastEdited is the server's clock, which runs one hour
-/// ahead of the player's (see ExistingGameRow.Refresh).
+/// ahead of UTC (see ExistingGameRow.Refresh).
 /// </summary>
 public class MultiplayerGameInfo
 {
@@ -54,7 +54,7 @@ public class MultiplayerGameInfo
         if (DateTime.TryParseExact(json.GetString("lastEdited", string.Empty), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out edited))
             lastEdited = edited;
         else
-            lastEdited = DateTime.Now.AddHours(1);
+            lastEdited = DateTime.UtcNow.AddHours(1);
     }
 
     public string GetOpponentName()

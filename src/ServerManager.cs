@@ -83,12 +83,14 @@ public class ServerManager : MonoBehaviour
 
     public static HTTPRequest Login(string email, string password, Action<ServerResponse> responseFunc = null)
     {
-        var request = new HTTPRequest(new Uri(baseURL + "login?email=" + Uri.EscapeDataString(email ?? string.Empty) + "&password=" + Uri.EscapeDataString(password ?? string.Empty)),
-                                  HTTPMethods.Get,
+        var request = new HTTPRequest(new Uri(baseURL + "login"),
+                                  HTTPMethods.Post,
                                  (retRequest, retResponse) =>
                                     {
                                         OnReturnRequest(retRequest, retResponse, responseFunc);
                                     });
+        request.AddField("email", email ?? string.Empty);
+        request.AddField("password", password ?? string.Empty);
         return request;
     }
 

@@ -118,6 +118,7 @@ public class AITests : IDisposable
         string hello = Lexicon.GetCharacterText(Lexicon.CharacterTextType.Hello, AI.Character.Admiral);
         Assert.Contains("Zed", hello);
         Assert.DoesNotContain("<name>", hello);
+        Assert.NotEmpty(Lexicon.GetCharacterText(Lexicon.CharacterTextType.Confused, AI.Character.Admiral));
 
         Assert.Same(Scenario.GetScenarioById(1), Scenario.GetNextScenario(Scenario.GetScenarioById(0)));
         Assert.Null(Scenario.GetNextScenario(Scenario.GetScenarioById(3)));

@@ -108,6 +108,7 @@ public class OnlineTests : IDisposable
         Assert.False(Call(cb => DoomstarUser.Register(email, "Other", "x", cb)).isSuccess);
 
         Assert.True(Call(cb => DoomstarUser.Login(email, "secret", cb)).isSuccess);
+        Assert.DoesNotContain("secret", ServerManager.Login(email, "secret").Uri.ToString());
         Assert.Equal(annId, DoomstarUser.me.id);
 
         ServerResponse wrong = Call(cb => DoomstarUser.Login(email, "nope", cb));
@@ -159,6 +160,7 @@ public class OnlineTests : IDisposable
         Assert.Same(game.players[PlayerId.PLAYER_TWO], Player.me);
         Assert.Equal("Host", Player.me.GetOpponent().name);
         Assert.Equal(Game.State.WAITING_FOR_OPPONENT_TO_JOIN, Place(game).state);
+        Assert.True(GameUIManager.instance.gameWaitingForOpponentToJoinUI.activeSelf);
         WaitFor(matchId, m => m.GetString("data") != string.Empty);
         return Place(LoadMatch(host, hostsCopy));
     }

@@ -31,6 +31,10 @@ public class SceneTests : IDisposable
         Program.Start(new[] { "ai" });
         Game game = Game.instance;
         Assert.Equal(Game.State.PLACEMENT, game.state);
+        // A click on a tile I may not deploy on drops the picked ship.
+        Program.Execute("click slot:HEAVY_FIGHTER");
+        Program.Execute("click tile:4,1");
+        Assert.False(GameUIManager.instance.selectionShipInfo.activeSelf);
 
         Program.Execute("button randomisePlacementBtn");
         Program.Execute("button startGameBtn");

@@ -298,10 +298,10 @@ public class GameServer
         return user != null && (DateTime.UtcNow - user.lastSeen).TotalSeconds <= ONLINE_SECONDS;
     }
 
-    // The client adds one hour to its local clock before comparing, so the server writes the same.
+    // The client reads this clock as one hour ahead of UTC.
     private static string Now()
     {
-        return DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        return DateTime.UtcNow.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
     }
 
     private static Dictionary<string, object> UserJson(User user)
