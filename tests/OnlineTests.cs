@@ -233,7 +233,7 @@ public class OnlineTests : IDisposable
         try
         {
             me.RefreshAllGames(false);
-            Pump(() => all != null);
+            Pump(() => all != null && all.Count > 0);
             MultiplayerGameInfo listed = Assert.Single(all);
             Assert.Equal("Alice", listed.GetOpponentName());
             Assert.True(listed.player1Online);
@@ -241,8 +241,8 @@ public class OnlineTests : IDisposable
 
             // Alice moves; Login started the poll, which picks the change up by itself.
             Assert.True(Call(cb => ServerManager.SubmitGameMove(match.id, "{}", me.id, -2, cb)).isSuccess);
-            all = null;
-            Pump(() => all != null, 1f);
+            // A poll already in flight may still answer with the match before the move.
+            Pump(() => myTurn.Count > 0, 1f);
             Assert.Equal(match.id, Assert.Single(myTurn).id);
             Assert.Equal(me.id, me.games.Single().turnId);
         }
