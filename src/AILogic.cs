@@ -160,8 +160,8 @@ public class AILogic
 
 
         // Always put minefields in the front row, for now
-        List<BoardEntity> resources = unplacedEntities.FindAll(ent => ent.IsMinefield());
-        resources.ForEach(ent =>
+        List<BoardEntity> minefields = unplacedEntities.FindAll(ent => ent.IsMinefield());
+        minefields.ForEach(ent =>
         {
             // Each minefield takes a distinct front-row tile; Random.Range on an empty list yields
             // 0 and the indexer then throws, so there must be at least as many front-row tiles as
@@ -197,9 +197,8 @@ public class AILogic
         float rnd = Random.Range(0f, 1f);
         if (rnd < 0.25f) // Occasionally show a thinking remark and pause briefly
         {
-            // The returned duration is not used; the pause is always 0.2 seconds regardless of the
-            // chat length.
-            float chatLength = TriggerDialogue(Lexicon.CharacterTextType.Thinking);
+            // The pause is always 0.2 seconds regardless of the chat length.
+            TriggerDialogue(Lexicon.CharacterTextType.Thinking);
             yield return new WaitForSeconds(0.2f);
         }
 
@@ -519,7 +518,7 @@ public class AILogic
             }
         }
 
-        // - - - - 5. Sort all the moves by priority - - - -
+        // - - - - Sort all the moves by priority - - - -
         allPossibleTurnActions.Sort((move1, move2) => move2.aiWeight.CompareTo(move1.aiWeight));
 
         // Assign moves to entities for gui feedback

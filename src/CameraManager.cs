@@ -50,7 +50,6 @@ public class CameraManager : MonoBehaviour
         // Each row fewer than 9 moves the camera 15 units forward; for example, length 7 moves it
         // 30 units closer.
         int lengthDif = 9 - boardLength;
-        Vector3 tmpMainCamPos = mainCam.transform.localPosition;
 
         mainCam.transform.Translate(mainCam.transform.forward * (lengthDif * 15f), Space.World);
 

@@ -79,13 +79,12 @@ public class ExistingGameRow : MonoBehaviour {
         } else {
             opponentNameLbl.text = (isPlayer1Me ? multiplayerGameInfo.player2Name : multiplayerGameInfo.player1Name) + "\n<size=-12>" + ((isPlayer1Me ? multiplayerGameInfo.player2Online : multiplayerGameInfo.player1Online) ? "[ONLINE]" : "<#777777>[OFFLINE]</color>") + "</size>";
         }
-        opponentNameLbl.text = opponentNameLbl.text;
 
         // lastEdited is the server's clock, one hour ahead of UTC. For example, 12:00 UTC becomes
         // 13:00, and a lastEdited of 12:30 gives 1800 seconds to FormatTimeSingle.
-        System.DateTime lastEditedEstern = DateTime.UtcNow;
-        lastEditedEstern = lastEditedEstern.AddHours(1);
-        lastTurnLbl.text = ((lastEditedEstern - multiplayerGameInfo.lastEdited).TotalSeconds).FormatTimeSingle() + " ago";
+        System.DateTime serverNow = DateTime.UtcNow;
+        serverNow = serverNow.AddHours(1);
+        lastTurnLbl.text = ((serverNow - multiplayerGameInfo.lastEdited).TotalSeconds).FormatTimeSingle() + " ago";
 
         // The opponent's Steam id must not be null, because Length is read on it. An empty id
         // leaves the image as Init or Reset left it.

@@ -302,7 +302,7 @@ public class GameUIManager : MonoBehaviour {
 
         bool showReplayLastMoveBtn = false;
         bool showMenuBtn = true;
-        bool showPreviousTurnConfirmBtn = false;
+        bool showAiConfirmBtn = false;
 
 		switch (game.state) {
             case Game.State.PLACEMENT:
@@ -428,7 +428,7 @@ public class GameUIManager : MonoBehaviour {
                         // The button that calls AILogic.ConfirmMove is shown only in AI games on
                         // DEV builds.
                         if(game.settings.type == Game.Type.AI && ResourceSingleton<DoomstarSettings>.Instance.buildType == DoomstarSettings.BuildType.DEV) {
-                            showPreviousTurnConfirmBtn = true;
+                            showAiConfirmBtn = true;
                         }
 					} else {
 						turnInfoTitleLbl.text = "Waiting for opponent";
@@ -462,7 +462,7 @@ public class GameUIManager : MonoBehaviour {
 		activateBtn.gameObject.SetActive(showActivateBtn);
         replayLastMoveBtn.gameObject.SetActive(showReplayLastMoveBtn);
         menuBtn.gameObject.SetActive(showMenuBtn);
-        aiConfirmBtn.gameObject.SetActive(showPreviousTurnConfirmBtn);
+        aiConfirmBtn.gameObject.SetActive(showAiConfirmBtn);
     }
 
     void HideTurn() {

@@ -653,8 +653,7 @@ public class InputManager : MonoBehaviour
 
                         if (placementDraggingBoardEntityPreviousPosition != null)
                         {
-                            BoardTileRender tmp = GameRender.instance.GetBoardTileRenderByPosition(placementDraggingBoardEntityPreviousPosition);
-                            tmp.SetBaseState(BoardTileRender.BaseState.None);
+                            GameRender.instance.GetBoardTileRenderByPosition(placementDraggingBoardEntityPreviousPosition).SetBaseState(BoardTileRender.BaseState.None);
                         }
                         hoverBoardTileRender.SetBaseState(BoardTileRender.BaseState.None);
 
