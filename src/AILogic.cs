@@ -102,11 +102,11 @@ public class AILogic
         List<BoardPosition> unclaimedPositions = game.board.GetSelectionPositions(aiPlayer);
 
         // Determine back row
-        int backRowPosY = aiPlayer.id == 0 ? -999 : 999;
+        int backRowPosY = aiPlayer.id == PlayerId.PLAYER_ONE ? -999 : 999;
         for (i = 0; i < unclaimedPositions.Count; i++)
         {
             BoardPosition boardPosition = unclaimedPositions[i];
-            if (aiPlayer.id == 0)
+            if (aiPlayer.id == PlayerId.PLAYER_ONE)
             {
                 backRowPosY = Mathf.Max(backRowPosY, boardPosition.y);
             }
@@ -118,11 +118,11 @@ public class AILogic
         List<BoardPosition> backRowPositions = unclaimedPositions.FindAll(pos => pos.y == backRowPosY);
 
         // Determine front row
-        int frontRowPosY = aiPlayer.id == 0 ? 999 : -999;
+        int frontRowPosY = aiPlayer.id == PlayerId.PLAYER_ONE ? 999 : -999;
         for (i = 0; i < unclaimedPositions.Count; i++)
         {
             BoardPosition boardPosition = unclaimedPositions[i];
-            if (aiPlayer.id == 0)
+            if (aiPlayer.id == PlayerId.PLAYER_ONE)
             {
                 frontRowPosY = Mathf.Min(frontRowPosY, boardPosition.y);
             }
@@ -619,7 +619,7 @@ public class AILogic
             // Retreating/Advancing behaviour
             BoardPosition dir = targetBoardTile.position - boardEntity.position;
             // Player two advances toward positive y, player one toward negative y.
-            if ((aiPlayer.id == 0 ? -dir.y : dir.y) > 0)
+            if ((aiPlayer.id == PlayerId.PLAYER_ONE ? -dir.y : dir.y) > 0)
             {
                 weight += 0.7F;
             }

@@ -101,25 +101,25 @@ public class BoardTileRender : MonoBehaviour
     /// </summary>
     public static BaseState GetMyBaseState()
     {
-        return (Player.me.id == 0) ? BaseState.P1 : BaseState.P2;
+        return (Player.me.id == PlayerId.PLAYER_ONE) ? BaseState.P1 : BaseState.P2;
     }
 
     public static BaseState GetOpponentBaseState()
     {
-        return (Player.me.id == 0) ? BaseState.P2 : BaseState.P1;
+        return (Player.me.id == PlayerId.PLAYER_ONE) ? BaseState.P2 : BaseState.P1;
     }
     public static BaseState GetMyBasePlacementState()
     {
-        return (Player.me.id == 0) ? BaseState.P1Placement : BaseState.P2Placement;
+        return (Player.me.id == PlayerId.PLAYER_ONE) ? BaseState.P1Placement : BaseState.P2Placement;
     }
     public static BaseState GetMyBasePlacementOccupiedState()
     {
-        return (Player.me.id == 0) ? BaseState.P1PlacementOccupied : BaseState.P2PlacementOccupied;
+        return (Player.me.id == PlayerId.PLAYER_ONE) ? BaseState.P1PlacementOccupied : BaseState.P2PlacementOccupied;
     }
 
     public static PathState GetMyPathState()
     {
-        return (Player.me.id == 0) ? PathState.P1Set : PathState.P2Set;
+        return (Player.me.id == PlayerId.PLAYER_ONE) ? PathState.P1Set : PathState.P2Set;
     }
 
     /// <summary>

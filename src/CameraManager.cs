@@ -31,16 +31,16 @@ public class CameraManager : MonoBehaviour
         hasInit = true;
 
         this.centreBoardPos = centreBoardPos;
-        if (myPlayerId == 0)
+        if (myPlayerId == PlayerId.PLAYER_ONE)
             mainCam.transform.SetParent(p1Loc);
-        else if (myPlayerId == 1)
+        else if (myPlayerId == PlayerId.PLAYER_TWO)
             mainCam.transform.SetParent(p2Loc);
 
         Vector3 tmpPos = mainCam.transform.parent.localPosition;
 
         // Centres the rig on the board width, 5.3 units per column; for example, width 9 gives
         // (4.5 - 0.5) * 5.3 = 21.2.
-        tmpPos.x = ((boardWidth / 2f) - 0.5f) * 5.3f;
+        tmpPos.x = ((boardWidth / 2f) - 0.5f) * GameRender.TILE_SIZE;
         mainCam.transform.parent.localPosition = tmpPos;
 
         mainCam.transform.localPosition = Vector3.zero;

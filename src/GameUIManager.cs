@@ -166,8 +166,8 @@ public class GameUIManager : MonoBehaviour {
 		game.board.onMySelectionUpdated += Board_onMySelectionUpdated;
 
 		// Assumes game.players already holds two entries.
-		player1Panel.Init(game, game.players[0]);
-        player2Panel.Init(game, game.players[1]);
+		player1Panel.Init(game, game.players[PlayerId.PLAYER_ONE]);
+        player2Panel.Init(game, game.players[PlayerId.PLAYER_TWO]);
 
 		activateBtn.gameObject.SetActive(false);
         retreatBtn.gameObject.SetActive(false);

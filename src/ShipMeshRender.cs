@@ -12,6 +12,6 @@ public class ShipMeshRender : MonoBehaviour
     /// </summary>
     public void UpdateTexture(Player p, bool isHidden)
     {
-        GetComponent<MeshRenderer>().sharedMaterial = isHidden ? (p.id == 0 ? GameRender.instance.hiddenP1Material : GameRender.instance.hiddenP2Material) : (p.id == 0 ? p1Material : p2Material);
+        GetComponent<MeshRenderer>().sharedMaterial = isHidden ? (p.id == PlayerId.PLAYER_ONE ? GameRender.instance.hiddenP1Material : GameRender.instance.hiddenP2Material) : (p.id == PlayerId.PLAYER_ONE ? p1Material : p2Material);
     }
 }
