@@ -70,7 +70,8 @@ public class SceneTests : IDisposable
         Assert.True(ship.position == to);
         Vector3 tile = GameRender.instance.GetBoardTileRenderByPosition(to).transform.position;
         Vector3 render = GameRender.instance.GetBoardEntityRenderByEntity(ship).transform.position;
-        Assert.True(Mathf.Abs(tile.x - render.x) < 0.01f && Mathf.Abs(tile.z - render.z) < 0.01f);
+        // Unless the AI's answer destroyed it where it stood beside its attacker, the render is at its tile.
+        Assert.True(!ship.IsAlive() || Mathf.Abs(tile.x - render.x) < 0.01f && Mathf.Abs(tile.z - render.z) < 0.01f);
 
         // The AI has played its turn and it is mine again.
         Assert.True(game.IsMyTurn() || game.IsGameOver());
