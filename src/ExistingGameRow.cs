@@ -82,8 +82,7 @@ public class ExistingGameRow : MonoBehaviour {
 
         // lastEdited is the server's clock, one hour ahead of UTC. For example, 12:00 UTC becomes
         // 13:00, and a lastEdited of 12:30 gives 1800 seconds to FormatTimeSingle.
-        System.DateTime serverNow = DateTime.UtcNow;
-        serverNow = serverNow.AddHours(1);
+        System.DateTime serverNow = DateTime.UtcNow.AddHours(1);
         lastTurnLbl.text = ((serverNow - multiplayerGameInfo.lastEdited).TotalSeconds).FormatTimeSingle() + " ago";
 
         // The opponent's Steam id must not be null, because Length is read on it. An empty id
